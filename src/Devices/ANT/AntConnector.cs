@@ -376,7 +376,7 @@ namespace Rhino.PowerFun.Devices.ANT
             {
                 // The first data message after opening only moves the device to Connected; that
                 // message is not decoded.
-                if (device.State == DeviceState.Searching)
+                if (device.State == DeviceState.Connecting)
                 {
                     device.State = DeviceState.Connected;
                     return;

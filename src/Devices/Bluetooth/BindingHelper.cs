@@ -1,11 +1,8 @@
 using System;
 using System.Management;
-using Rhino.PowerFun.Services.Logging;
 
 namespace Rhino.PowerFun.Devices.Bluetooth
 {
-    public enum QueryPropertyMatchResult { NoMatch, Match, Exception }
-
     public class WmiService
     {
         #region Public

@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using Rhino.PowerFun.Devices.Interfaces;
-using Rhino.PowerFun.Services.Logging;
 
 namespace Rhino.PowerFun.Devices.Bluetooth
 {
