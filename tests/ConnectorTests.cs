@@ -49,5 +49,78 @@ namespace Rhino.PowerFun.Tests
                 Assert.Equal(((int)sensor, false), (stored.SensorType, stored.Paired));
             }
         }
+
+        [Fact]
+        public void J2_SignedOut_SensorHeardTwiceStaysDiscoveredAndIsNotStored()
+        {
+            PubCommData.CurrentUser = null;
+            Search.receiveExtendedBroadcast(501, 11, 5, 0x10, 0, 0, 0, 0, 0, 0, 0);
+            Search.receiveExtendedBroadcast(501, 11, 5, 0x10, 0, 0, 0, 0, 0, 0, 0);
+
+            Assert.Equal(DeviceState.Disconnected, Assert.Single(connector.discoveredDevices).State);
+            Assert.False(File.Exists(DeviceService.FilePath));
+        }
+
+        [Fact]
+        public void J3_ConnectPairsOnAFreeChannel_DisconnectClosesItAndUnpairs()
+        {
+            var strap = Discover<AbstractAntDevice>(301, 120);
+            strap.Connect();
+            var channel = ChannelOf(strap);
+
+            Assert.Equal(DeviceState.Connecting, strap.State);
+            Assert.True(channel.isAssigned && channel.isOpen);
+            Assert.Equal((ChannelType.BASE_Slave_Receive_0x00, 301, 120, 0, 8070, 57), (channel.channelType, channel.deviceNumber, channel.deviceType, channel.transmissionType, channel.period, channel.frequency));
+            Assert.True(Stored(301, 120).Paired);
+
+            channel.receiveBroadcast(0x04, 0, 0, 0, 0, 0, 0, 70);
+            Assert.Equal(DeviceState.Connected, strap.State);
+            Assert.Equal(new byte[] { channel.channelNumber, 0x46, 0xFF, 0xFF, 0xFF, 0xFF, 4, 0x50, 1 }, stick.sentMessages.Last().data);
+
+            strap.Disconnect();
+            Assert.Equal(DeviceState.Disconnected, strap.State);
+            Assert.False(channel.isAssigned || channel.isOpen);
+            Assert.DoesNotContain(connector.usedChannels, u => u.Index == channel.channelNumber);
+            Assert.False(Stored(301, 120).Paired);
+        }
+
+        [Fact]
+        public void J4_SignalLoss_DisconnectsButKeepsItPaired_AndTheSearchReconnectsIt()
+        {
+            var strap = Connected<AbstractAntDevice>(302, 120);
+            var channel = ChannelOf(strap);
+
+            channel.receiveMessage(0x40, channel.channelNumber, 0x01, 0x08);
+            Assert.Equal(DeviceState.Disconnected, strap.State);
+            Assert.False(channel.isOpen);
+            Assert.True(Stored(302, 120).Paired);
+
+            Search.receiveExtendedBroadcast(302, 120, 5, 0x04, 0, 0, 0, 0, 0, 0, 70);
+            Assert.Equal(DeviceState.Connecting, strap.State);
+            Assert.True(ChannelOf(strap).isOpen);
+        }
+
+        [Fact]
+        public void J5_LostStick_ResetsState_AndPairedSensorsComeBackOnChannelsTheNewStickHas()
+        {
+            var old = stick;
+            var paired = Enumerable.Range(401, 6).Select(n => Connected<ds_AntPlus_Speed>((ushort)n, 123)).ToList();
+
+            stick.unplug();
+            Assert.False(connector.IsAvailable);
+            Assert.Empty(connector.discoveredDevices);
+            WaitForStick(old);
+
+            foreach (var device in paired)
+                Search.receiveExtendedBroadcast(device.DeviceNumber, 123, 5, 0, 0, 0, 0, 0, 0, 0, 0);
+            Assert.Equal(6, connector.discoveredDevices.Count);
+            Assert.All(connector.discoveredDevices, d => Assert.Equal(DeviceState.Connecting, d.State));
+            Assert.All(connector.discoveredDevices, d => Assert.True(ChannelOf(d).isOpen));
+
+            // Two more sensors than the stick has room for: none is handed a channel it lacks.
+            foreach (var number in new ushort[] { 407, 408 })
+                Record.Exception(() => Discover<ds_AntPlus_Speed>(number, 123).Connect());
+            Assert.All(connector.usedChannels, u => Assert.True(u.Index < stick.getNumChannels()));
+        }
     }
 }

@@ -161,12 +161,11 @@ namespace Rhino.PowerFun.Devices.ANT
             }
             _antDevice = null;
             IsAvailable = false;
-            // _channels itself is not cleared, so a reconnect appends a second set of channel
-            // objects and ChannelCount grows.
             foreach (var antChannel in _channels)
             {
                 antChannel.channelResponse -= DeviceResponse;
             }
+            _channels.Clear();
 
             // Throws if the stick is lost before a search was ever started, because searchChannel
             // is still null then.
@@ -238,10 +237,10 @@ namespace Rhino.PowerFun.Devices.ANT
                         device.handleChannelResponse(response);
                         return;
                     }
-                    if (device.State == DeviceState.Disconnected)
+                    // With no user signed in there is nothing stored to look up, as on the
+                    // new-device path below.
+                    if (device.State == DeviceState.Disconnected && PubCommData.CurrentUser != null)
                     {
-                        // Unlike the new-device path below, this reads CurrentUser without a null
-                        // check.
                         var inDb = deviceService.Get(PubCommData.CurrentUser.Id, $"{device.searchProfile.deviceNumber}:{device.searchProfile.deviceType}");
                         if (inDb != null && inDb.Paired)
                         {
