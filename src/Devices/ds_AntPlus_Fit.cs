@@ -47,6 +47,7 @@ namespace Rhino.PowerFun.Devices
         public ds_AntPlus_Fit()
             : base("Ant+ Trainer", racerSportType.Unknown, SensorType.Trainer)
         {
+            pageHandlers.Add(new CalibrationPageHandler());
 
             // Replaces any StateChange handler, so calibration starts whenever the base state
             // setter reports Connected.
@@ -314,7 +315,7 @@ namespace Rhino.PowerFun.Devices
                 System.Console.WriteLine($"风阻系数：{windResistanceCoefficient}");
             }
 
-            ANT.AntConnector.Instance().SendMessage(0x4F, new byte[] { channel, 0x32, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff });
+            ANT.AntConnector.Instance().SendMessage(0x4F, new byte[] { channel, 0x32, 0xff, 0xff, 0xff, 0xff, windResistanceCoefficient, 0xff, 0xff });
         }
 
         /// <summary>
