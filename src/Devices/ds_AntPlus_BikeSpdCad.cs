@@ -30,7 +30,6 @@ namespace Rhino.PowerFun.Devices
             set => _Cadence = DeviceValueFilter.Cadence(value);
         }
 
-        private DateTime now = DateTime.Now;
         public ds_AntPlus_BikeSpdCad(double wheelCircumfrence_m = DEFAULT_WHEEL_CIRCUMFERENCE_m)
             : base("Ant+ Speed&Cadence", racerSportType.Biking, SensorType.SpeedCadence)
         {
@@ -65,14 +64,14 @@ namespace Rhino.PowerFun.Devices
                 int eventTimeRecentSpeed = content[4] | (content[5] << 8);
                 int speedCountRecent = content[6] | (content[7] << 8);
 
-                var cadenceResult = _cadenceData.CalculateRpm(now, eventTimeRecent, cadenceCountRecent);
+                var cadenceResult = _cadenceData.CalculateRpm(DateTimeOffset.Now, eventTimeRecent, cadenceCountRecent);
                 // A null result keeps the previous cadence rather than zeroing it.
                 if (cadenceResult != null)
                 {
                     Cadence = cadenceResult.Value;
                 }
 
-                var rpmForSpeed = _speedData.CalculateRpm(now, eventTimeRecentSpeed, speedCountRecent);
+                var rpmForSpeed = _speedData.CalculateRpm(DateTimeOffset.Now, eventTimeRecentSpeed, speedCountRecent);
                 if (rpmForSpeed != null)
                 {
                     // Speed derives from wheel RPM and the circumference given to the constructor.

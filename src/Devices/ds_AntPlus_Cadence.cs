@@ -21,7 +21,6 @@ namespace Rhino.PowerFun.Devices
             set => _Cadence = DeviceValueFilter.Cadence(value);
         }
 
-        private DateTime _now = DateTime.Now;
         private RotationData _rotationData = new RotationData();
 
         public ds_AntPlus_Cadence()
@@ -50,7 +49,7 @@ namespace Rhino.PowerFun.Devices
                 int currentTotalOfRevolutions = content[4] | (content[5] << 8);
                 int eventTimeRecentCrank = content[6] | (content[7] << 8);
 
-                var result = _rotationData.CalculateRpm(_now, currentTotalOfRevolutions, eventTimeRecentCrank);
+                var result = _rotationData.CalculateRpm(DateTimeOffset.Now, currentTotalOfRevolutions, eventTimeRecentCrank);
                 // Unlike the combined sensor, a null result resets cadence to 0.
                 Cadence = result ?? 0;
             }

@@ -24,8 +24,6 @@ namespace Rhino.PowerFun.Devices
         public Double Speed { get; set; }
         //	Variables.
 
-        DateTime now = DateTime.Now;
-
         RotationData _rotationData = new RotationData();
 
         public ds_AntPlus_Speed(double wheelCircumfrence_m = DEFAULT_WHEEL_CIRCUMFERENCE_m) : base("Ant+ Speed", racerSportType.Unknown, SensorType.Speed)
@@ -38,9 +36,7 @@ namespace Rhino.PowerFun.Devices
             // Drops the first byte so the indexes below address the page payload.
             byte[] dataMessage = response.messageContents.Skip(1).ToArray(); // Remove first Value 
 
-            // The time is taken from a field set at construction, so every call passes the same
-            // instant.
-            var rpm = _rotationData.CalculateRpm(new DateTimeOffset(now), (ushort)(dataMessage[4] | (dataMessage[5] << 8)), (ushort)(dataMessage[6] | (dataMessage[7] << 8)));
+            var rpm = _rotationData.CalculateRpm(DateTimeOffset.Now, (ushort)(dataMessage[4] | (dataMessage[5] << 8)), (ushort)(dataMessage[6] | (dataMessage[7] << 8)));
 
             if (rpm.HasValue)
             {
