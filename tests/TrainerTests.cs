@@ -41,14 +41,19 @@ namespace Rhino.PowerFun.Tests
         }
 
         [Fact]
-        public void J9_TrainerStoredWithMaker0x20_GetsTheBurstCalibration()
+        public void J9_J10_TrainerStoredWithMaker0x20_GetsTheBurstCalibrationAndErg()
         {
             new DeviceService().Add(new Device { MemberId = MemberId, DeviceId = "603:17", AntManufacturerId = 0x20 });
             var sent = stick.sentMessages.Count;
             var trainer = Connected<ds_AntPlus_Fit>(603, 17);
+            trainer.SetErgMode(200);
 
-            Assert.Equal(new byte[] { 0x48, 0x49 }, Assert.Single(ChannelOf(trainer).bursts).Take(2));
-            Assert.DoesNotContain(SentSince(sent), d => d[1] == 0x01);
+            var bursts = ChannelOf(trainer).bursts;
+            Assert.Equal(2, bursts.Count);
+            Assert.Equal(new byte[] { 0x48, 0x49 }, bursts[0].Take(2));
+            Assert.Equal(new byte[] { 0x48, 0x42 }, bursts[1].Take(2));
+            Assert.Equal(new byte[] { 200, 0 }, bursts[1][16..18]);
+            Assert.DoesNotContain(SentSince(sent), d => d[1] == 0x01 || d[1] == 0x31);
         }
 
         [Fact]
@@ -67,7 +72,7 @@ namespace Rhino.PowerFun.Tests
             Assert.All(stick.sentMessages.Skip(sent), m => Assert.Equal(0x4F, m.id));
             Assert.Equal(new[]
             {
-                new byte[] { ch, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFA, 0x00 },
+                new byte[] { ch, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 },
                 new byte[] { ch, 0x30, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 100 },
                 new byte[] { ch, 0x32, 0xFF, 0xFF, 0xFF, 0xFF, 44, 0xFF, 0xFF },
                 new byte[] { ch, 0x33, 0xFF, 0xFF, 0xFF, 0xFF, 0x14, 0x50, 0xFF },

@@ -246,7 +246,7 @@ namespace Rhino.PowerFun.Devices
             var channel = GetChannelId();
             if (ManufacturerId == 0x20)
             {
-                ANT.AntConnector.Instance().SendMessage(new ANT.Messages.FecErgMode(channel, targetPower).GetMessage());
+                ANT.AntConnector.Instance().SendBurstMessage(new ANT.Messages.KickrErgMode(channel, targetPower).GetMessage() as ANT.ANTBurstMessage);
             }
             else
             {

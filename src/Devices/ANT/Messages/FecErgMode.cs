@@ -10,8 +10,8 @@ namespace Rhino.PowerFun.Devices.ANT.Messages
         }
 
         /// <summary>
-        /// Page 0x31 target power: bytes 1-5 reserved as 0xFF, power little-endian. The value is
-        /// taken as is, so 250 gives 0xFA,0x00. Only the low 16 bits are sent.
+        /// Page 0x31 target power: bytes 1-5 reserved as 0xFF, power little-endian in 0.25 W
+        /// units, so 250 gives 0xE8,0x03. Only the low 16 bits are sent.
         /// </summary>
         public override ANTMessage GetMessage()
         {
@@ -19,7 +19,7 @@ namespace Rhino.PowerFun.Devices.ANT.Messages
             {
                 Id = (byte)ANTBroadcastID.acknowledgedData,
                 Size = 9,
-                Data = new byte[] { Channel, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, (byte)(_targetPower & 0xFF), (byte)((_targetPower >> 8) & 0xFF) }
+                Data = new byte[] { Channel, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, (byte)(_targetPower * 4 & 0xFF), (byte)((_targetPower * 4 >> 8) & 0xFF) }
             };
             }
     }
