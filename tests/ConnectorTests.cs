@@ -117,9 +117,9 @@ namespace Rhino.PowerFun.Tests
             Assert.All(connector.discoveredDevices, d => Assert.Equal(DeviceState.Connecting, d.State));
             Assert.All(connector.discoveredDevices, d => Assert.True(ChannelOf(d).isOpen));
 
-            // Two more sensors than the stick has room for: none is handed a channel it lacks.
-            foreach (var number in new ushort[] { 407, 408 })
-                Record.Exception(() => Discover<ds_AntPlus_Speed>(number, 123).Connect());
+            // A seventh sensor takes the stick's last channel; an eighth is handed no channel it lacks.
+            Assert.Equal(7, ChannelOf(Connected<ds_AntPlus_Speed>(407, 123)).channelNumber);
+            Record.Exception(() => Discover<ds_AntPlus_Speed>(408, 123).Connect());
             Assert.All(connector.usedChannels, u => Assert.True(u.Index < stick.getNumChannels()));
         }
     }

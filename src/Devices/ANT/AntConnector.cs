@@ -466,7 +466,7 @@ namespace Rhino.PowerFun.Devices.ANT
             }
 
             // If every index is taken nothing is added, and the Single() below throws.
-            for (int i = 0; i < ChannelCount; i++)
+            for (int i = 0; i <= ChannelCount; i++)
             {
                 if (!usedChannels.Any(u => u.Index == (byte)i))
                 {
