@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using Rhino.PowerFun.Devices;
 using Rhino.PowerFun.Devices.Interfaces;
-using Rhino.PowerFun.Services;
 using Xunit;
 
 namespace Rhino.PowerFun.Tests
@@ -105,18 +103,8 @@ namespace Rhino.PowerFun.Tests
             meter = Connected<ds_AntPlus_Power>(721, 11);
             Assert.Equal(("SRM Power", 6), (meter.Name, meter.ManufacturerId));
 
-            var details = DeviceDetailService.FilePath;
-            try
-            {
-                DeviceDetailService.FilePath = Path.GetTempFileName();
-                File.WriteAllText(DeviceDetailService.FilePath, "6,15,Other model\n6,16,Test model\n");
-                ChannelOf(meter).receiveBroadcast(0x50, 0xFF, 0xFF, 3, 6, 0, 16, 0);
-                Assert.Equal("Test model", Stored(721, 11).ReportedName);
-            }
-            finally
-            {
-                DeviceDetailService.FilePath = details;
-            }
+            ChannelOf(meter).receiveBroadcast(0x50, 0xFF, 0xFF, 3, 1, 0, 0x71, 0x08);
+            Assert.Equal("Garmin Vector 2", Stored(721, 11).ReportedName);
 
             Assert.True(meter.GetProductionInformation());
             Assert.Equal(new byte[] { ChannelOf(meter).channelNumber, 0x46, 0xFF, 0xFF, 0xFF, 0xFF, 4, 0x51, 1 }, stick.sentMessages.Last().data);

@@ -10,7 +10,7 @@ namespace Rhino.PowerFun.Services
     /// </summary>
     public class DeviceDetailService
     {
-        public static string FilePath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Data", "DeviceDetails.csv");
+        private static readonly string FilePath = Path.Combine(AppContext.BaseDirectory, "Data", "DeviceDetails.csv");
 
         /// <summary>
         /// Null when the file does not list the model.
