@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Threading;
 using ANT_Managed_Library;
 using Rhino.PowerFun.Devices;
 using Rhino.PowerFun.Devices.Interfaces;
@@ -106,10 +107,16 @@ namespace Rhino.PowerFun.Tests
             var old = stick;
             var paired = Enumerable.Range(401, 6).Select(n => Connected<ds_AntPlus_Speed>((ushort)n, 123)).ToList();
 
+            ANT_Device.refuseNetworkKey = true;
             stick.unplug();
             Assert.False(connector.IsAvailable);
             Assert.Empty(connector.discoveredDevices);
-            WaitForStick(old);
+            Thread.Sleep(700);
+            var refused = ANT_Device.lastOpened;
+            ANT_Device.refuseNetworkKey = false;
+            Assert.NotSame(old, refused);
+            Assert.False(connector.IsAvailable);
+            WaitForStick(refused);
 
             foreach (var device in paired)
                 Search.receiveExtendedBroadcast(device.DeviceNumber, 123, 5, 0, 0, 0, 0, 0, 0, 0, 0);

@@ -60,7 +60,10 @@ namespace ANT_Managed_Library
 
         public int getNumChannels() => channels.Length;
 
-        public bool setNetworkKey(byte netNumber, byte[] networkKey, uint responseWaitTime) => true;
+        /// <summary>Set by a test: every stick refuses the network key while it is true.</summary>
+        public static volatile bool refuseNetworkKey;
+
+        public bool setNetworkKey(byte netNumber, byte[] networkKey, uint responseWaitTime) => !refuseNetworkKey;
 
         public void configureAdvancedBurstSplitting(bool splitBursts) { }
 

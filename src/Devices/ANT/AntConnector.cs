@@ -80,8 +80,9 @@ namespace Rhino.PowerFun.Devices.ANT
             CreateAntDevice();
         }
         /// <summary>
-        /// Runs on a timer thread every 500 ms until a stick opens. Every exception is swallowed,
-        /// so a failure here just leaves _antDevice as it was and the next tick tries again.
+        /// Runs on a timer thread every 500 ms until a stick opens. Every exception is swallowed;
+        /// a stick that fails part way is reset as a lost one and closed, and the next tick tries
+        /// again.
         /// </summary>
         private void CreateAntDevice()
         {
@@ -93,10 +94,11 @@ namespace Rhino.PowerFun.Devices.ANT
                 }
                 _antDevice = new ANT_Device();
 
-                // Sticks with four or fewer channels are rejected and the next tick will try
-                // again.
+                // Sticks with four or fewer channels are closed and rejected, and the next tick
+                // will try again.
                 if (_antDevice.getNumChannels() <= 4)
                 {
+                    _antDevice.Dispose();
                     _antDevice = null;
                     return;
                 }
@@ -139,6 +141,9 @@ namespace Rhino.PowerFun.Devices.ANT
             }
             catch (Exception)
             {
+                var failedDevice = _antDevice;
+                antDevice_serialError(failedDevice, ANT_Device.serialErrorCode.DeviceConnectionLost, true);
+                failedDevice?.Dispose();
             }
 
 
@@ -167,9 +172,9 @@ namespace Rhino.PowerFun.Devices.ANT
             }
             _channels.Clear();
 
-            // Throws if the stick is lost before a search was ever started, because searchChannel
-            // is still null then.
-            searchChannel.channelResponse -= antChannel_channelResponse_FeSearch;
+            // searchChannel is still null if the stick is lost before a search was ever started.
+            if (searchChannel != null)
+                searchChannel.channelResponse -= antChannel_channelResponse_FeSearch;
 
             searchChannel = null;
             discoveredDevices.Clear();
