@@ -83,6 +83,10 @@ namespace Rhino.PowerFun.Tests
             Assert.False(channel.isAssigned || channel.isOpen);
             Assert.DoesNotContain(connector.usedChannels, u => u.Index == channel.channelNumber);
             Assert.False(Stored(301, 120).Paired);
+
+            channel.receiveMessage(0x40, channel.channelNumber, 0x01, 0x08);
+            channel.receiveBroadcast(0x04, 0, 0, 0, 0, 0, 0, 70);
+            Assert.Equal(DeviceState.Disconnected, strap.State);
         }
 
         [Fact]

@@ -350,11 +350,11 @@ namespace Rhino.PowerFun.Devices.ANT
                 if (eventCode == ANT_ReferenceLibrary.ANTEventID.EVENT_RX_FAIL_GO_TO_SEARCH_0x08)
                 {
                     System.Diagnostics.Trace.WriteLine(eventCode + ",  " + string.Join(",", response.messageContents));
-                    // cc is null for a channel missing from usedChannels, and the lambda below
-                    // then throws.
+                    // cc is null for a channel missing from usedChannels, e.g. just after a
+                    // disconnect; then no device matches.
                     var cc = usedChannels.Where(d => d.Index == channelIndex).FirstOrDefault();
 
-                    var failedDevice = discoveredDevices.SingleOrDefault(d => d.searchProfile.deviceNumber.ToString() == cc.DeviceNumber && d.searchProfile.deviceType.ToString() == cc.DeviceTypeId);
+                    var failedDevice = discoveredDevices.SingleOrDefault(d => d.searchProfile.deviceNumber.ToString() == cc?.DeviceNumber && d.searchProfile.deviceType.ToString() == cc?.DeviceTypeId);
                     if (failedDevice != null)
                     {
                         failedDevice.Disconnect(false);
@@ -374,7 +374,7 @@ namespace Rhino.PowerFun.Devices.ANT
             var cc1 = usedChannels.Where(d => d.Index == channelIndex).FirstOrDefault();
 
 
-            var device = discoveredDevices.SingleOrDefault(d => d.searchProfile.deviceNumber.ToString() == cc1.DeviceNumber && d.searchProfile.deviceType.ToString() == cc1.DeviceTypeId);
+            var device = discoveredDevices.SingleOrDefault(d => d.searchProfile.deviceNumber.ToString() == cc1?.DeviceNumber && d.searchProfile.deviceType.ToString() == cc1?.DeviceTypeId);
 
             if (device != null)
             {
