@@ -58,7 +58,12 @@ namespace Rhino.PowerFun.Tests
             Search.receiveExtendedBroadcast(501, 11, 5, 0x10, 0, 0, 0, 0, 0, 0, 0);
             Search.receiveExtendedBroadcast(501, 11, 5, 0x10, 0, 0, 0, 0, 0, 0, 0);
 
-            Assert.Equal(DeviceState.Disconnected, Assert.Single(connector.discoveredDevices).State);
+            var meter = Assert.Single(connector.discoveredDevices);
+            Assert.Equal(DeviceState.Disconnected, meter.State);
+            meter.Connect();
+            Assert.Equal(DeviceState.Connecting, meter.State);
+            meter.Disconnect();
+            Assert.Equal(DeviceState.Disconnected, meter.State);
             Assert.False(File.Exists(DeviceService.FilePath));
         }
 

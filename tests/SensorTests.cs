@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using Rhino.PowerFun.Devices;
 using Rhino.PowerFun.Devices.Interfaces;
+using Rhino.PowerFun.Helper;
 using Xunit;
 
 namespace Rhino.PowerFun.Tests
@@ -108,6 +109,10 @@ namespace Rhino.PowerFun.Tests
 
             Assert.True(meter.GetProductionInformation());
             Assert.Equal(new byte[] { ChannelOf(meter).channelNumber, 0x46, 0xFF, 0xFF, 0xFF, 0xFF, 4, 0x51, 1 }, stick.sentMessages.Last().data);
+
+            PubCommData.CurrentUser = null;
+            ChannelOf(meter).receiveBroadcast(0x50, 0xFF, 0xFF, 3, 6, 0, 16, 0);
+            Assert.Equal(6, meter.ManufacturerId);
         }
 
         [Fact]

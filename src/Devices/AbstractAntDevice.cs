@@ -122,7 +122,7 @@ namespace Rhino.PowerFun.Devices
             _deviceDetailService = new DeviceDetailService();
             antManufacturerService = new AntManufacturerService();
             // A manufacturer page updates the stored record for this device only if one already
-            // exists; unknown devices keep their current name.
+            // exists for the signed-in user; unknown devices keep their current name.
             pageHandlers.Add(new ANT.Pages.ManufacturerDataPageHandler((ANT.ManufacturerDataPageContent md) =>
             {
                 ManufacturerId = md.ManufacturerId;
@@ -130,7 +130,7 @@ namespace Rhino.PowerFun.Devices
                 // Same "deviceNumber:deviceType" key as InitManufacturer; the two formats must
                 // stay in step.
                 var key = $"{searchProfile.deviceNumber}:{searchProfile.deviceType}";
-                var oldDeviceInfo = deviceService.Get(PubCommData.CurrentUser.Id, key);
+                var oldDeviceInfo = PubCommData.CurrentUser != null ? deviceService.Get(PubCommData.CurrentUser.Id, key) : null;
                 if (oldDeviceInfo != null)
                 {
                     oldDeviceInfo.AntManufacturerId = _ManufacturerId;

@@ -486,8 +486,8 @@ namespace Rhino.PowerFun.Devices.ANT
             }
 
             // Connecting marks the device paired for the current user, so the search will
-            // reconnect it automatically later.
-            var deviceDb = deviceService.Get(PubCommData.CurrentUser.Id, device.searchProfile.deviceNumber + ":" + device.searchProfile.deviceType);
+            // reconnect it automatically later; with nobody signed in nothing is stored.
+            var deviceDb = PubCommData.CurrentUser != null ? deviceService.Get(PubCommData.CurrentUser.Id, device.searchProfile.deviceNumber + ":" + device.searchProfile.deviceType) : null;
             if (deviceDb != null && deviceDb.Paired == false)
             {
                 deviceDb.Paired = true;
@@ -531,7 +531,7 @@ namespace Rhino.PowerFun.Devices.ANT
             if (save)
             {
                 DeviceService ss = new DeviceService();
-                var deviceDb = ss.Get(PubCommData.CurrentUser.Id, device.searchProfile.deviceNumber + ":" + device.searchProfile.deviceType);
+                var deviceDb = PubCommData.CurrentUser != null ? ss.Get(PubCommData.CurrentUser.Id, device.searchProfile.deviceNumber + ":" + device.searchProfile.deviceType) : null;
                 if (deviceDb != null && deviceDb.Paired)
                 {
                     deviceDb.Paired = false;
