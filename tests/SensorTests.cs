@@ -27,12 +27,12 @@ namespace Rhino.PowerFun.Tests
             channel.receiveBroadcast(0x11, 2, 0, 21, 0x00, 0x10, 0x40, 0x02);
             Assert.Equal((62, 21), (meter.Power, meter.Cadence));
 
-            // Crank torque frequency: no power until an offset is known.
-            channel.receiveBroadcast(0x20, 1, 0x00, 0xC8, 0x07, 0xD0, 0x03, 0xE8);
-            Assert.Equal((62, 0), (meter.Power, meter.Cadence));
-            meter.Offset = 500;
+            // Crank torque frequency: cadence at once, power only once an offset is known.
             channel.receiveBroadcast(0x20, 1, 0x00, 0xC8, 0x07, 0xD0, 0x03, 0xE8);
             channel.receiveBroadcast(0x20, 2, 0x00, 0xC8, 0x0F, 0xA0, 0x09, 0xC4);
+            Assert.Equal((62, 60), (meter.Power, meter.Cadence));
+            meter.Offset = 500;
+            channel.receiveBroadcast(0x20, 3, 0x00, 0xC8, 0x17, 0x70, 0x0F, 0xA0);
             Assert.Equal((314, 60), (meter.Power, meter.Cadence));
         }
 

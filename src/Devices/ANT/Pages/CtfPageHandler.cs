@@ -38,6 +38,10 @@ namespace Rhino.PowerFun.Devices.ANT.Pages
 
                 powerDevice.Power = _crankTorqueFrequency.Power.GetValueOrDefault();
             }
+            else
+            {
+                _crankTorqueFrequency.Update(eventCount, accumulatedPeriod, accumulatedTicks, accumulatedTorque, 0);
+            }
 
             powerDevice.Cadence = _crankTorqueFrequency.Cadence;
 
