@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Rhino.PowerFun.Devices;
 using Rhino.PowerFun.Devices.Interfaces;
@@ -43,6 +44,15 @@ namespace Rhino.PowerFun.Tests
             var meter = Connected<ds_AntPlus_Power>(702, 11);
             var channel = ChannelOf(meter);
             Assert.Contains(stick.sentMessages.Skip(sent), m => m.id == 0x4F && m.data.SequenceEqual(new byte[] { channel.channelNumber, 0x01, 170 }));
+
+            // The retry timer runs out unanswered: calibration has failed, and a new request is sent.
+            var tick = typeof(ds_AntPlus_Power).GetMethod("Timer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (var i = 0; i < 5; i++)
+                tick.Invoke(meter, new object[] { null, null });
+            Assert.False(meter.IsCalibrating);
+            sent = stick.sentMessages.Count;
+            meter.Calibrate();
+            Assert.Single(SentSince(sent));
 
             channel.receiveBroadcast(0x01, 0xAF, 0, 0, 0, 0, 0x01, 0xF4);
             channel.receiveBroadcast(0x01, 0x10, 0x00, 0, 0, 0, 0x01, 0xF4);

@@ -149,13 +149,14 @@ namespace Rhino.PowerFun.Devices
 
         /// <summary>
         /// Raised on a thread-pool thread every 10 s; retries while count is 0 to 3, so at most
-        /// five requests per connection.
+        /// five requests per connection, then records the calibration as failed.
         /// </summary>
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             if (count > 3)
             {
                 timer.Stop();
+                DoCalibrationFailure();
             }
             else
             {
