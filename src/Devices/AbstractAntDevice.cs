@@ -217,7 +217,9 @@ namespace Rhino.PowerFun.Devices
 
         public bool GetProductionInformation()
         {
-            var pi = new ANT.Messages.GetProductionInformation(ANT.AntConnector.Instance().usedChannels.SingleOrDefault(u => u.DeviceNumber == searchProfile.deviceNumber.ToString() && u.DeviceTypeId == searchProfile.deviceType.ToString()).Index);
+            var channel = ANT.AntConnector.Instance().usedChannels.SingleOrDefault(u => u.DeviceNumber == searchProfile.deviceNumber.ToString() && u.DeviceTypeId == searchProfile.deviceType.ToString());
+            if (channel == null) return false;
+            var pi = new ANT.Messages.GetProductionInformation(channel.Index);
             return SendMessage(pi);
         }
 

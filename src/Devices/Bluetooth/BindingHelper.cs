@@ -41,10 +41,11 @@ namespace Rhino.PowerFun.Devices.Bluetooth
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {                
                 // Any failure, including a property name the objects lack, is reported as
-                // Exception rather than thrown.
+                // Exception rather than thrown, and logged when asked.
+                if (logException) System.Diagnostics.Trace.WriteLine(ex);
                 return QueryPropertyMatchResult.Exception;
             }
             return QueryPropertyMatchResult.NoMatch;

@@ -5,8 +5,7 @@ namespace Rhino.PowerFun.Devices.ANT.Messages
         private readonly int _weight;
 
         /// <summary>
-        /// Weight is sent in 0.01 kg units, e.g. 75.5 becomes 7550 = 0x1D7E. Size 4 does not match
-        /// the 9 data bytes.
+        /// Weight is sent in 0.01 kg units, e.g. 75.5 becomes 7550 = 0x1D7E.
         /// </summary>
         public FecUserConfiguration(byte channel, double weight) : base(channel)
         {
@@ -18,7 +17,7 @@ namespace Rhino.PowerFun.Devices.ANT.Messages
             return new ANTMessage
             {
                 Id = (byte)ANTBroadcastID.acknowledgedData,
-                Size = 4,
+                Size = 9,
                 Data = new byte[] { Channel, 0x37, (byte)(_weight & 0xFF), (byte)((_weight >> 8) & 0xFF), 0xFF, 0x8F, 0x0C, 0x46, 0x00 }
             };
         }
